@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
+{
+    public class RopcgOptions
+    {
+        public string TokenPath { get; set; }
+    }
+}

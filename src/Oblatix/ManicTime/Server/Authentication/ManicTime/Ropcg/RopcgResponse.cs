@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
+{
+    public class RopcgResponse
+    {
+        [JsonProperty("token", NullValueHandling = NullValueHandling.Ignore)]
+        public string Token { get; set; }
+
+        [JsonProperty("error", NullValueHandling = NullValueHandling.Ignore)]
+        public string Error { get; set; }
+
+        [JsonProperty("error_description", NullValueHandling = NullValueHandling.Ignore)]
+        public string ErrorDescription { get; set; }
+    }
+}

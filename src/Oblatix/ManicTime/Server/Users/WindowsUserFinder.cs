@@ -1,0 +1,106 @@
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Users;
+using Oblatix.ManicTime.Shared.Windows;
+using System;
+using System.DirectoryServices.AccountManagement;
+using System.Runtime.Versioning;
+using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Oblatix.ManicTime.Server.Users;
+
+public class WindowsUserFinder : IWindowsUserFinder
+{
+    [SupportedOSPlatform("windows")]
+    public WindowsUser Find(string username)
+    {
+        var usernameWithDomain = username.Contains('\\') || username.Contains('@')
+            ? username
+            : SharedWindowsHelper.GetMachineNetBiosDomain() + "\\" + username;
+
+        var account = new NTAccount(usernameWithDomain);
+
+        try
+        {
+            return FindByIdentityReference(account.Translate(typeof(SecurityIdentifier)));
+        }
+        catch (SystemException)
+        {
+            return null;
+        }
+    }
+
+    [SupportedOSPlatform("windows")]
+    public WindowsUser FindBySecurityId(string securityIdentifier)
+    {
+        return FindByIdentityReference(new SecurityIdentifier(securityIdentifier));
+    }
+
+    [SupportedOSPlatform("windows")]
+    public Task<UserDetails> GetUserDetailsAsync(string securityIdentifier, CancellationToken cancellationToken)
+    {
+        return Task.Run(() =>
+        {
+            try
+            {
+                var contextTypes = new[] { ContextType.Machine, ContextType.Domain };
+                foreach (var contextType in contextTypes)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    var details = GetUserDetails(securityIdentifier, contextType);
+                    cancellationToken.ThrowIfCancellationRequested();
+                    if (details?.Name != null)
+                    {
+                        return details;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                ApplicationLog.WriteError(exception);
+            }
+
+            return null;
+        }, cancellationToken);
+    }
+
+    [SupportedOSPlatform("windows")]
+    private UserDetails GetUserDetails(string identity, ContextType contextType)
+    {
+        try
+        {
+            using (var principalContext = new PrincipalContext(contextType))
+            {
+                var userPrincipal = UserPrincipal.FindByIdentity(principalContext, identity);
+                if (userPrincipal != null)
+                {
+                    return new UserDetails(
+                        userPrincipal.DisplayName ?? userPrincipal.Name,
+                        userPrincipal.EmailAddress);
+                }
+            }
+        }
+        catch (Exception exception)
+        {
+            ApplicationLog.WriteError(exception);
+        }
+
+        return null;
+    }
+
+    [SupportedOSPlatform("windows")]
+    private WindowsUser FindByIdentityReference(IdentityReference securityIdentifier)
+    {
+        try
+        {
+            var identityReference = securityIdentifier.Translate(typeof(NTAccount));
+            return new WindowsUser(securityIdentifier.ToString(), identityReference.Value,
+                (string s, CancellationToken ct) => GetUserDetailsAsync(s, ct));
+        }
+        catch (IdentityNotMappedException)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+internal class ConstantTextProvider
+{
+    public string GetDisplayText()
+    {
+        return ResourceStrings.GetString(23650);
+    }
+}
