@@ -5,16 +5,16 @@ internal static class CryptoSetup
 {
     internal static void LoadKey()
     {
-        byte[] cryptoKey = "TRIPLEDES_KEY_PLACEHOLDER".Select(a => (byte)a).ToArray();
+        byte[] cryptoKey = "01PqkfvV1yUrdytEvxjbQSQt".Select(a => (byte)a).ToArray();
         TripleDesCipher.SetKey(cryptoKey);
-        XmlCipher.SetKey(Convert.FromBase64String("XML_CIPHER_KEY_BASE64_PLACEHOLDER"));
+        XmlCipher.SetKey(Convert.FromBase64String("RvGTVjCeH+REOjpft/YDgXMaKSmAMvS/ekv3J7/zEmc="));
     }
 
     internal static void LoadIv()
     {
         byte[] initializationVector24bytes = ".<=#P>^?".Select(a => (byte)a).ToArray();
         TripleDesCipher.SetIv(initializationVector24bytes);
-        XmlCipher.SetIv(Convert.FromBase64String("XML_CIPHER_IV_BASE64_PLACEHOLDER"));
+        XmlCipher.SetIv(Convert.FromBase64String("y5KS/kRgAMUYgZaOCMwslA=="));
     }
 }
 

@@ -119,6 +119,7 @@ public class WebHostController
             ScreenshotStorageConfigurationService.DefaultProviderName = "LocalDisk";
             _serviceProvider = AutofacConfiguratorFactory.Create(_appSettings, startupArguments, _runtimeContext).Configure();
             _webHost = _serviceProvider.GetRequiredService<IWebHost>();
+            _startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
 
             _webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);
 
@@ -134,6 +135,12 @@ public class WebHostController
                 ApplicationLog.WriteInfo("Minimum activity date: {0}", minActivityDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
         }
+    }
+
+    public void Start(CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        Initialize<Startup>(ServerStartupArguments.Parse([]), [], start: true);
     }
 
     public void Shutdown()

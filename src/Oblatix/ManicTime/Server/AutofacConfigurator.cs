@@ -1,0 +1,54 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Oblatix.ManicTime.Server.Web;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.StartupServices;
+
+namespace Oblatix.ManicTime.Server;
+
+/// <summary>
+/// Builds the root Autofac container of the server.
+/// </summary>
+public class AutofacConfigurator
+{
+    private readonly GlobalAppSettings _appSettings;
+    private readonly ServerStartupArguments _startupArguments;
+    private readonly ServerRuntimeContext _runtimeContext;
+
+    public AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArguments startupArguments, ServerRuntimeContext runtimeContext)
+    {
+        _appSettings = appSettings;
+        _startupArguments = startupArguments;
+        _runtimeContext = runtimeContext;
+    }
+
+    public IServiceProvider Configure()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance(_appSettings);
+        builder.RegisterInstance(_startupArguments);
+        builder.RegisterInstance(_runtimeContext);
+        builder.RegisterInstance(TimeProvider.System).As<TimeProvider>();
+        builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
+
+        var services = new ServiceCollection();
+        services.AddLogging(a => a.AddProvider(new ApplicationLogLoggerProvider()));
+        builder.Populate(services);
+
+        builder.RegisterType<DocumentDatabase>().SingleInstance();
+
+        builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<StartupServiceController>().SingleInstance();
+
+        IContainer? container = null;
+        builder.Register(c => new KestrelWebHost(container!, c.Resolve<GlobalAppSettings>(), c.Resolve<StartupServiceController>())).As<IWebHost>().SingleInstance();
+
+        container = builder.Build();
+        return new AutofacServiceProvider(container);
+    }
+}

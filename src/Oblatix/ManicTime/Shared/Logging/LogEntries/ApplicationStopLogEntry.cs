@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Logging.LogEntries;
+
+public class ApplicationStopLogEntry
+{
+    public string Message => "Application stopped";
+}
