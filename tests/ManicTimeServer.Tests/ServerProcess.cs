@@ -43,13 +43,21 @@ public sealed class ServerProcess : IDisposable
 
     public static ServerProcess Start(JObject settings, params string[] args)
     {
+        return StartIn(Prepare(settings), args);
+    }
+
+    /// <summary>
+    /// A temp folder with a settings file that listens on a free port.
+    /// </summary>
+    public static string Prepare(JObject settings)
+    {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         settings["url"] ??= $"http://127.0.0.1:{port}";
         settings["tokenPath"] ??= "/api/token";
-        return StartIn(WriteSettings(settings), args);
+        return WriteSettings(settings);
     }
 
     public static ServerProcess StartIn(string dir, params string[] args)
@@ -110,5 +118,25 @@ public sealed class ServerProcess : IDisposable
         Stop();
         Client.Dispose();
         _process.Dispose();
+    }
+}
+
+public static class ServerProcessExtensions
+{
+    public static async Task<HttpResponseMessage> PostTokenAsync(this ServerProcess server, string username, string password, string grantType = "password")
+    {
+        return await server.Client.PostAsync("/api/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = grantType, ["username"] = username, ["password"] = password
+        }));
+    }
+
+    public static async Task<HttpClient> SignInAsync(this ServerProcess server, string username, string password)
+    {
+        var response = await server.PostTokenAsync(username, password);
+        var token = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["token"]!;
+        var client = new HttpClient { BaseAddress = server.Client.BaseAddress };
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+        return client;
     }
 }

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Server.Links;
+
+public interface IUris
+{
+    string Token();
+}

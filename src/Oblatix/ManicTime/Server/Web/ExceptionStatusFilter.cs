@@ -1,0 +1,30 @@
+using System.ComponentModel.DataAnnotations;
+using System.Security;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Oblatix.ManicTime.Shared;
+
+namespace Oblatix.ManicTime.Server.Web;
+
+/// <summary>
+/// Answers SecurityException with 403, NotFoundException with 404 and validation errors with 400.
+/// </summary>
+public class ExceptionStatusFilter : IExceptionFilter
+{
+    public void OnException(ExceptionContext context)
+    {
+        int? status = context.Exception switch
+        {
+            SecurityException => 403,
+            NotFoundException => 404,
+            ValidationException or OperationValidationException => 400,
+            _ => null
+        };
+
+        if (status != null)
+        {
+            context.Result = new ObjectResult(new { error = context.Exception.Message }) { StatusCode = status };
+            context.ExceptionHandled = true;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Shared;
+
+public class NotFoundException : Exception
+{
+    public NotFoundException(string message) : base(message)
+    {
+    }
+}

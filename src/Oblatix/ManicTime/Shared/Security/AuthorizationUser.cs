@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public record AuthorizationUser(int UserId, bool IsArchived);

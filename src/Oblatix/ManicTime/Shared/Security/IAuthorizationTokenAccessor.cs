@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public interface IAuthorizationTokenAccessor
+{
+    AuthorizationToken Token { get; }
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public enum Operation
+{
+    Read,
+    AdminAccess,
+    ManageSettings,
+    EditSettingsTypeDatabase
+}

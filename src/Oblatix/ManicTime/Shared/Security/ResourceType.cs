@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public enum ResourceType
+{
+    Global,
+    Team
+}

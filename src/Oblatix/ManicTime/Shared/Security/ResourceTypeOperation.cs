@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public record ResourceTypeOperation(ResourceType ResourceType, Operation Operation);

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public interface IUserContextScopeFactory
+{
+    IDisposable Create(UserContext userContext);
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public enum UserActiveStatus
+{
+    Active,
+    Archived
+}
