@@ -16,7 +16,7 @@ internal static class CharByteCodec
         }
         var size = data.Length;
         var bytes = new byte[size];
-        for (int index = 0; index < bytes.Length; index += 2)
+        for (int index = 0; index < bytes.Length; index++)
         {
             bytes[index] = ConvertHexCharToByte(data[index]);
         }

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 using Oblatix.ManicTime.Server.AppInsights;
 using Oblatix.ManicTime.Server.Authentication;
 using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
@@ -31,7 +32,7 @@ public class Startup
     {
         var snapshot = _appSettings.GetSnapshot();
 
-        var mvc = services.AddControllers(a => a.Filters.Add<ExceptionStatusFilter>()).AddNewtonsoftJson();
+        var mvc = services.AddControllers(a => a.Filters.Add<ExceptionStatusFilter>()).AddNewtonsoftJson(a => a.SerializerSettings.NullValueHandling = NullValueHandling.Ignore);
         foreach (var assembly in _additionalControllerAssemblies)
         {
             mvc.AddApplicationPart(assembly);

@@ -89,7 +89,7 @@ public class SignInTests
         using var admin = await restarted.SignInAsync("admin", "pw1");
         using var bob = await restarted.SignInAsync("bob", "bobpw");
 
-        Assert.Equal("""{"enabled":true,"dir":null,"keepDays":7}""", await admin.GetStringAsync("/ui-api/screenshotsSettings"));
+        Assert.Equal("""{"enabled":true,"keepDays":7}""", await admin.GetStringAsync("/ui-api/screenshotsSettings"));
         (await admin.PostAsync("/ui-api/screenshotsSettings?screenshotsEnabled=true&path=/shots&isPathDefault=false&daysLimitValue=30", null)).EnsureSuccessStatusCode();
         Assert.Equal("""{"enabled":true,"dir":"/shots","keepDays":30}""", await admin.GetStringAsync("/ui-api/screenshotsSettings"));
         Assert.Contains("/shots", File.ReadAllText(Path.Combine(restarted.Dir, "Data", "ServerSettings.json")));

@@ -3,6 +3,7 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
@@ -53,6 +54,9 @@ public class AutofacConfigurator
         builder.RegisterType<TeamDatabase>().SingleInstance();
 
         builder.RegisterModule<ManicTimeAuthenticationModule>();
+        builder.RegisterModule<LicensingModule>();
+        builder.RegisterModule<LicensingModule2>();
+        builder.RegisterActiveDirectory();
 
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<AddAdministratorStartupService>().As<IStartupService>().SingleInstance();

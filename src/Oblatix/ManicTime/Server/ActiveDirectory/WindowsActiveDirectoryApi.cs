@@ -1,6 +1,5 @@
 using System.Runtime.Versioning;
 using System.Security.Principal;
-using Oblatix.ManicTime.Server.DependencyInjection;
 using Oblatix.ManicTime.Shared.Profiling;
 using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices.ActiveDirectory;

@@ -1,6 +1,7 @@
 using System.Reactive.Disposables;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Oblatix.ManicTime.Shared.Json;
 
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
@@ -156,7 +157,7 @@ public class GlobalAppSettings
                 parent = child;
             }
 
-            parent[parts[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            parent[parts[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value, JsonSerializer.Create(JsonSettings.Default));
         }
 
         public Task CommitAsync(CancellationToken cancellationToken = default)

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.ActiveDirectory;
+
+public record ActiveDirectoryGroup(string Sid, string Name, ActiveDirectoryUser[]? Users);

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.ClientSettings;
+
+public class ClientSettingsCacheContent
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.Plugins.TagCombinationsStore.Models;
+
+public class StoredTagCombinations
+{
+}
