@@ -1,3 +1,4 @@
+using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server;
@@ -34,6 +35,18 @@ public static class ProgramContainer
     }
 
     public static T Get<T>(this IServiceProvider services) where T : notnull => (T)services.GetService(typeof(T))!;
+
+    /// <summary>
+    /// Makes the user the current user, as the server does for a signed-in request, and opens a request scope.
+    /// </summary>
+    public static ILifetimeScope SignIn(this AutofacServiceProvider services, ServerUser user, out IDisposable userScope)
+    {
+        userScope = services.Get<IUserContextScopeFactory>().Create(new UserContext(user));
+        return services.LifetimeScope.BeginLifetimeScope();
+    }
+
+    public static async Task<ServerUser> AdminAsync(this IServiceProvider services) =>
+        (await services.Get<IUserDatabase>().GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(ManicTimeUser.Type, "admin"))).Single();
 
     public static Task<ServerUser> AddUserAsync(this IServiceProvider services, string username, string password, string token, string? lockSecret = null)
     {

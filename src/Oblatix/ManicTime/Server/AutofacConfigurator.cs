@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Web;
@@ -12,8 +13,12 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.ServerTagging;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Tagging;
 using Oblatix.ManicTime.Shared.Teams;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server;
@@ -52,11 +57,16 @@ public class AutofacConfigurator
         builder.RegisterType<ServerRoleDatabase>().SingleInstance();
         builder.RegisterInstance(new Subject<TeamSaved>()).As<ISubject<TeamSaved>, IObservable<TeamSaved>>();
         builder.RegisterType<TeamDatabase>().SingleInstance();
+        builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+        builder.RegisterType<TagImportService>().SingleInstance();
+        builder.RegisterType<TimelineLockService>().SingleInstance();
 
         builder.RegisterModule<ManicTimeAuthenticationModule>();
         builder.RegisterModule<LicensingModule>();
         builder.RegisterModule<LicensingModule2>();
         builder.RegisterActiveDirectory();
+        builder.RegisterModule<MyTimelinesModule>();
 
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<AddAdministratorStartupService>().As<IStartupService>().SingleInstance();

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Tagging;
+
+public enum TagMode
+{
+    AllTags,
+    NoVirtualTags
+}
