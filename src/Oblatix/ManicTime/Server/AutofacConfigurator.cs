@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
+using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Web;
@@ -67,9 +68,11 @@ public class AutofacConfigurator
         builder.RegisterModule<LicensingModule2>();
         builder.RegisterActiveDirectory();
         builder.RegisterModule<MyTimelinesModule>();
+        builder.RegisterPrimaryTeams();
 
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<AddAdministratorStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<StartupServiceController>().SingleInstance();
 
         IContainer? container = null;
