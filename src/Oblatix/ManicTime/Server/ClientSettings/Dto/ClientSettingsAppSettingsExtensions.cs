@@ -4,6 +4,11 @@ namespace Oblatix.ManicTime.Server.ClientSettings.Dto;
 
 public static class ClientSettingsAppSettingsExtensions
 {
+    public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Get<DeploymentFileDto?>("deployment");
+    }
+
     public static ClientSettingsDto GetClientSettings(this IGlobalAppSettingsSnapshot snapshot)
     {
         return snapshot.Get<ClientSettingsDto?>("clientSettings") ?? new ClientSettingsDto();

@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Server.ClientSettings.Dto;
+
+public enum ClientValidStatus
+{
+    Valid,
+    Invalid,
+    UserLocked
+}
