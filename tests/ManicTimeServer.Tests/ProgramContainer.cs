@@ -23,15 +23,21 @@ public static class ProgramContainer
         return CreateIn(dir, args);
     }
 
+    private static AutofacServiceProvider? _current;
+
+    /// <summary>
+    /// Stops the previous test's program (its startup services) before the next one starts.
+    /// </summary>
     public static AutofacServiceProvider CreateIn(string dir, params string[] args)
     {
+        _current?.Get<StartupServiceController>().StopAllServicesAsync(TimeSpan.FromSeconds(10), CancellationToken.None).GetAwaiter().GetResult();
         CryptoSetup.LoadKey();
         CryptoSetup.LoadIv();
         var appSettings = new GlobalAppSettings(Path.Combine(dir, "settings.json"));
         ApplicationLog.Initialize(new FileLoggerWriter(appSettings.GetSnapshot().LogsDir()));
         var services = (AutofacServiceProvider)AutofacConfiguratorFactory.Create(appSettings, ServerStartupArguments.Parse(args), new ServerRuntimeContext()).Configure();
-        ((StartupServiceController)services.GetService(typeof(StartupServiceController))!).StartAllServicesAsync(CancellationToken.None).GetAwaiter().GetResult();
-        return services;
+        services.Get<StartupServiceController>().StartAllServicesAsync(CancellationToken.None).GetAwaiter().GetResult();
+        return _current = services;
     }
 
     public static T Get<T>(this IServiceProvider services) where T : notnull => (T)services.GetService(typeof(T))!;

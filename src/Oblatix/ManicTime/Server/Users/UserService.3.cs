@@ -9,12 +9,7 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.Extensions;
-using Oblatix.ManicTime.Server.Mail;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Exceptions;
-using Oblatix.ManicTime.Shared.Extensions;
-using Oblatix.ManicTime.Shared.Notifications.Friends;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 

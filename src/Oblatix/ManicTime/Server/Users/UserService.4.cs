@@ -1,7 +1,5 @@
 using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Channel;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.ServiceHosting;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users;
@@ -93,10 +91,10 @@ public partial class UserService : IUserService
 
     public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
     {
-        var licenseReader = _licenseReader.Read();
+        var licenseReader = _licenseReader.ReadLicenseSnapshot();
 
         var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
 
-        return users.Length < (licenseReader?.Options.MaxUserCount ?? 1);
+        return users.Length < (licenseReader?.Options.Limit ?? 1);
     }
 }

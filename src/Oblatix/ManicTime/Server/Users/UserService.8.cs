@@ -18,6 +18,7 @@ public partial class UserService : IUserService
     public async Task<ServerUser?> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
     {
         using var _ = Profiler.Task("UserService.UnlockUserAsync");
+        ValidateLicense(user);
         if (user is ManicTimeUser manicTimeUser)
         {
             if (string.IsNullOrEmpty(manicTimeUser.LockSecret) ||
@@ -76,7 +77,7 @@ public partial class UserService : IUserService
         using var _ = Profiler.Task($"UserService.UpdateNamesFromActiveDirectory");
         foreach (var user in users)
         {
-            await UpdateUserDetailsFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
+            await UpdateNameFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
         }
     }
 }
@@ -85,7 +86,7 @@ public static class UserServiceExtensions
 {
     public static async Task<IReadOnlySet<ServerUserOperation>> GetAllowedOperationsAsync(this IUserService userService, ServerUser user, int currentUserId, CancellationToken cancellationToken = default)
     {
-        var result = await userService.GetAllowedOperationsAsync(new[] { user }, currentUserId, cancellationToken).ConfigureAwait(false);
+        var result = await userService.GetUsersAllowedOperationsAsync(new[] { user }, currentUserId, cancellationToken).ConfigureAwait(false);
         return result.Single().Value;
     }
 }

@@ -3,33 +3,20 @@ using System.Security.Cryptography;
 namespace Oblatix.ManicTime.Server.Users
 {
     using Shared.AppSettings;
-    using Configuration;
     using LeaveOfAbsence;
     using LeaveOfAbsence.AllowedLeaves;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Logging;
     using Shared.Multitenancy;
     using Notifications;
-    using Shared.ProductivityAndCategories.Settings;
     using Screenshots;
     using Security;
     using Security.ServerRoles;
     using Shared.AsyncHelpers;
-    using Shared.Notifications;
-    using Shared.Permission.Security;
-    using Shared.Reporting.Timelines;
     using Shared.Teams;
     using Shared.Timelines;
     using Shared.Users;
-    using Shared.Users.DistributionLists;
-    using Shared.Users.PersonalReports;
-    using Shared.WorkSummaryReport;
-    using Timelines;
-    using Timelines.Databases.Reports;
-    using Timelines.Dtos.Reports;
     using Workplaces;
-    using Workplaces.Calendars;
-    using Workplaces.Rules.Activities;
     using Workplaces.Rules.Users;
     using Plugins.TagCombinationsStore;
     using Shared;
@@ -93,14 +80,9 @@ namespace Oblatix.ManicTime.Server.Users
             _licenseReader = serviceProvider.GetRequiredService<LicenseSnapshotReader>();
         }
 
-        public Task DeleteAsync(int userId, CancellationToken cancellationToken)
-        {
-            return _userDatabase.DeleteAsync(userId, cancellationToken);
-        }
-
         public Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
         {
-            return _userDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+            return RemoveAllDeletedUserReferences(cancellationToken);
         }
 
         [SupportedOSPlatform("windows")]
@@ -212,85 +194,10 @@ namespace Oblatix.ManicTime.Server.Users
         }
 
 
-        public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources, CancellationToken cancellationToken)
-        {
-            var result = new List<ServerUser>();
-            foreach (var userSource in userSources)
-            {
-                var getOrCreateUserResult = await GetOrCreateUserAsync(userSource, cancellationToken);
-                if (getOrCreateUserResult.IsSuccess)
-                {
-                    result.Add(getOrCreateUserResult.User!);
-                }
-                else if (getOrCreateUserResult.Failure!.Value.Exception is UiException)
-                {
-                    throw getOrCreateUserResult.Failure!.Value.Exception;
-                }
-            }
-
-            return result.ToArray();
-        }
-
-        public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-        {
-            try
-            {
-                using var l = await _getOrCreateUserLock.TryLockAsync(userSource.Username, cancellationToken);
-
-                var user = await GetAsync(userSource, cancellationToken);
-
-                if (user is not null)
-                {
-                    return new GetOrCreateUserResult(user);
-                }
-
-                user = await CreateUserAsync(userSource, cancellationToken);
-                return new GetOrCreateUserResult(user);
-            }
-            catch (MustBeCompliantWithLicenseException)
-            {
-                throw;
-            }
-            catch (UiExceptionForCompanyAdmin)
-            {
-                throw;
-            }
-            catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                return new GetOrCreateUserResult(ex);
-            }
-        }
-
-        public Task<ServerUser> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-        {
-            return _userDatabase.GetAsync(userSource, cancellationToken);
-        }
-
         public Task<ServerUser> CreateUserAsync(IUserSource manicTimeUser, CancellationToken cancellationToken)
         {
             return _userDatabase.CreateUserAsync(manicTimeUser, cancellationToken);
         }
-
-        public Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-        {
-            ValidateLicense(user);
-            return _userDatabase.UnlockUserAsync(user.Username, cancellationToken);
-        }
-
-        public Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-        {
-            return _userDatabase.LockUserAsync(user.Username, cancellationToken);
-        }
-
-        public Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken = default)
-        {
-            return _userDatabase.SetPrimaryTeamAsync(userId, primaryTeamId, cancellationToken);
-        }
-
 
         private readonly AsyncLockWithKey _getOrCreateUserLock = new(true);
         private readonly IUserDatabase _userDatabase;

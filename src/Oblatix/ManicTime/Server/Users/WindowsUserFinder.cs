@@ -66,6 +66,40 @@ public class WindowsUserFinder : IWindowsUserFinder
     }
 
     [SupportedOSPlatform("windows")]
+    public Dictionary<string, UserDetails> GetUserDetails(string[] usernames)
+    {
+        var result = new Dictionary<string, UserDetails>(StringComparer.OrdinalIgnoreCase);
+        using var context = new PrincipalContext(ContextType.Domain);
+        foreach (var username in usernames)
+        {
+            using var principal = UserPrincipal.FindByIdentity(context, username);
+            if (principal?.GetUnderlyingObject() is System.DirectoryServices.DirectoryEntry entry)
+            {
+                result[username] = new UserDetails(principal.DisplayName ?? principal.Name, principal.EmailAddress)
+                {
+                    Manager = entry.Properties["manager"].Value as string,
+                    IsEntraIdSynced = entry.Properties["msDS-ExternalDirectoryObjectId"].Value != null,
+                    Upn = principal.UserPrincipalName
+                };
+            }
+        }
+
+        return result;
+    }
+
+    [SupportedOSPlatform("windows")]
+    public Dictionary<string, string> GetUsersWithDuplicateSamAccountName(string? domain = null)
+    {
+        using var context = new PrincipalContext(ContextType.Domain, domain);
+        using var searcher = new PrincipalSearcher(new UserPrincipal(context));
+        return searcher.FindAll().OfType<UserPrincipal>()
+            .Where(a => a.SamAccountName != null && a.UserPrincipalName != null)
+            .GroupBy(a => a.SamAccountName, StringComparer.OrdinalIgnoreCase)
+            .Where(a => a.Count() > 1)
+            .ToDictionary(a => a.Key, a => a.First().UserPrincipalName);
+    }
+
+    [SupportedOSPlatform("windows")]
     private UserDetails GetUserDetails(string identity, ContextType contextType)
     {
         try

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Oblatix.ManicTime.Server.Workplaces.Rules.Users;
 
 namespace Oblatix.ManicTime.Shared.Users;
 
@@ -42,9 +43,31 @@ public record ServerUser
 
     public bool Deleted { get; init; }
 
+    [JsonIgnore]
+    public int Id => UserId;
+
+    [JsonIgnore]
+    public bool IsLocked => LockSecret != null;
+
+    [JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
+    public UserSource UserSource { get; init; } = null!;
+
+    public Dictionary<string, string> CustomData { get; init; } = new();
+
+    /// <summary>
+    /// Moves the manager that Active Directory gave into the user's custom workplaces.
+    /// </summary>
+    public void MigrateManagerDataToUserCustomWorkplaces()
+    {
+        if (CustomData.Remove(AssignmentUpdaterBase.ManagerKey, out var manager))
+        {
+            CustomData[AssignmentUpdaterBase.CustomWorkplacesManagerKey] = manager;
+        }
+    }
+
     public static ServerUser CreateNew(string userType, string userKey, string username, string name, string? email)
     {
-        return new ServerUser { UserType = userType, UserKey = userKey, Username = username, Name = name, Email = email };
+        return new ServerUser { UserType = userType, UserKey = userKey, Username = username, Name = name, Email = email, UserSource = UserSource.Create(userType, username)! };
     }
 
     public ServerUser Delete() => this with { Deleted = true };

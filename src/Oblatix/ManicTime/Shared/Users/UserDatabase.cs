@@ -47,6 +47,30 @@ public class UserDatabase : IUserDatabase
         }
     }
 
+    public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => GetAsync(UserDatabaseQuery.All, cancellationToken);
+
+    public Task<ServerUser[]> GetAllAsync(CancellationToken cancellationToken) => GetAllUsersAsync(cancellationToken);
+
+    public Task UpsertAsync(ServerUser user, CancellationToken cancellationToken) => SaveAsync(user, cancellationToken);
+
+    public async Task UpdateUserDetailsAsync(int[] userIds, CancellationToken cancellationToken)
+    {
+        var users = await LoadAsync(cancellationToken).ConfigureAwait(false);
+        foreach (var userId in userIds)
+        {
+            if (users.TryGetValue(userId, out var user))
+            {
+                await SaveAsync(user, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    public async Task<ServerUser> CreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
+    {
+        var details = await userSource.GetUserDetailsAsync(TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
+        return await SaveAsync(ServerUser.CreateNew(userSource.UserType, userSource.UserKey, userSource.Username, details?.Name ?? userSource.Username, details?.Email), cancellationToken).ConfigureAwait(false);
+    }
+
     private async Task<ConcurrentDictionary<int, ServerUser>> LoadAsync(CancellationToken cancellationToken)
     {
         if (_users != null)

@@ -11,4 +11,10 @@ public class UserDetails
     public string Name { get; }
 
     public string Email { get; }
+
+    public string? Manager { get; init; }
+
+    public bool? IsEntraIdSynced { get; init; }
+
+    public string? Upn { get; init; }
 }

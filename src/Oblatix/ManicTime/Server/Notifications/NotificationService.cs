@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.Notifications;
+
+public class NotificationService
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.Screenshots;
+
+public class ScreenshotsDiagnosticsService
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.Workplaces.Rules.Users;
+
+public class AssignmentUpdaterFactory
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Multitenancy;
+
+public interface IMultitenancySettings
+{
+}
