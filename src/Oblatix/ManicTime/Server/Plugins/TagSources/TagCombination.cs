@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.Plugins.TagSources;
+
+public record TagCombination(IReadOnlyList<string> Tags, string Notes);
