@@ -6,12 +6,15 @@ using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Personal.Dashboard;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.Plugins.TagSources;
 using Oblatix.ManicTime.Server.PrimaryTeams;
+using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work;
+using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.PersonalReports;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
@@ -34,6 +37,7 @@ using Oblatix.ManicTime.Shared.Tags.Validation;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Timelines.Locking;
+using Oblatix.ManicTime.Shared.TranslationServices;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server;
@@ -82,6 +86,10 @@ public class AutofacConfigurator
         builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<AvailableTagsBuilder>().SingleInstance();
         builder.RegisterType<ServerAvailableTagsReader>().As<IAvailableTagsReader>().SingleInstance();
+        builder.RegisterType<DayWorkSummaryReader>().SingleInstance();
+        builder.RegisterType<PersonalReportSettingsReader>().SingleInstance();
+        builder.RegisterType<TranslationCache>().SingleInstance();
+        builder.RegisterType<PersonalDayWorkSummaryReportReader>().SingleInstance();
 
         builder.RegisterType<TagCombinationListDatabase>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Intervals;
+
+public record Interval<T>(T Start, T End);
