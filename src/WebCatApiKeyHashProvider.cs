@@ -21,16 +21,16 @@ internal class WebCatApiKeyHashProvider : IWebCatApiKeyProvider
     {
         var licenseInfo = _licenseSnapshotReader.ReadLicenseSnapshot();
 
-        if (licenseInfo == null || licenseInfo.Options.IsExpired)
+        if (licenseInfo == null || licenseInfo.Options.Enabled)
         {
             return null;
         }
 
-        if (licenseInfo.Locator.Type == LicenseType.Trial)
+        if (licenseInfo.Locator.Kind == EntityLocatorKind.All)
         {
             return await _documentVersionTokenProvider.GetVersionTokenAsync();
         }
 
-        return Convert.ToBase64String(_md5Hash.ComputeHash(Encoding.UTF8.GetBytes(licenseInfo.Locator.ApiKey)));
+        return Convert.ToBase64String(_md5Hash.ComputeHash(Encoding.UTF8.GetBytes(licenseInfo.Locator.Second)));
     }
 }

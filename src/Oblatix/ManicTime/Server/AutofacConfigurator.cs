@@ -13,6 +13,7 @@ using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.Plugins.TagSources;
 using Oblatix.ManicTime.Server.PrimaryTeams;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work;
 using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.PersonalReports;
 using Oblatix.ManicTime.Server.Screenshots;
@@ -90,6 +91,12 @@ public class AutofacConfigurator
         builder.RegisterType<PersonalReportSettingsReader>().SingleInstance();
         builder.RegisterType<TranslationCache>().SingleInstance();
         builder.RegisterType<PersonalDayWorkSummaryReportReader>().SingleInstance();
+        builder.RegisterType<DocumentVersionTokenProvider>().SingleInstance();
+        builder.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
+        builder.RegisterType<WebCatApiKeyHashProvider>().SingleInstance();
+        builder.Register<IWebCatApiKeyProvider>(c => string.IsNullOrEmpty(c.Resolve<GlobalAppSettings>().GetSnapshot().Get<string?>("automaticCategoryAssignment.apiKey"))
+            ? c.Resolve<WebCatApiKeyHashProvider>()
+            : c.Resolve<CloudWebCatApiKeyProvider>()).SingleInstance();
 
         builder.RegisterType<TagCombinationListDatabase>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -47,6 +48,17 @@ public class DocumentDatabase
         }
 
         return result.ToArray();
+    }
+
+    public async IAsyncEnumerable<DocumentMetadata> GetMetadataAsync(string collection, DocumentQuery query, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        await using var connection = await OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var command = CreateCommand(connection, "SELECT Id, UpdatedUtcTime FROM Documents WHERE Collection = $collection", collection);
+        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+        while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
+        {
+            yield return new DocumentMetadata(reader.GetString(0), DateTime.Parse(reader.GetString(1), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+        }
     }
 
     public async Task SaveAsync(string collection, string id, object document, CancellationToken cancellationToken = default)
