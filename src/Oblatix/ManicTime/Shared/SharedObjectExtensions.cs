@@ -9,4 +9,9 @@ public static class SharedObjectExtensions
     {
         return JsonConvert.SerializeObject(value, JsonSettings.Default);
     }
+
+    public static T MustNotBeNull<T>(this T? value, string name) where T : class
+    {
+        return value ?? throw new InvalidOperationException(name + " must not be null.");
+    }
 }

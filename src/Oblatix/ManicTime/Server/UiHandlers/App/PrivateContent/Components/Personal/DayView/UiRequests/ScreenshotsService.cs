@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Security;
-using Oblatix.ManicTime.Server.Controllers.Shared;
-using Oblatix.ManicTime.Server.Controllers.WebSite.Reports.Analytics.Timelines;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -16,7 +14,6 @@ using Oblatix.ManicTime.Shared.Screenshots.Storage.Files;
 using Oblatix.ManicTime.Shared.Security;
 using Oblatix.ManicTime.Shared.Time;
 using Oblatix.ManicTime.Shared.Timelines;
-using Oblatix.ManicTime.Shared.Timelines.Diagnostics;
 using Oblatix.ManicTime.Shared.UiHandlers.Shared.Pages.DayView.UiRequests;
 using Oblatix.ManicTime.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Screenshots.Storage.Files;
+
+public enum CaptureFileOrder
+{
+    TimestampAsc,
+    TimestampDesc
+}
