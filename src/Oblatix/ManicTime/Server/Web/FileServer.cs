@@ -1,4 +1,5 @@
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Screenshots.Settings;
 
 namespace Oblatix.ManicTime.Server.Web;
 
@@ -11,7 +12,6 @@ public static class FileServer
 
     public static void Initialize(GlobalAppSettings appSettings)
     {
-        var snapshot = appSettings.GetSnapshot();
-        ScreenshotsDir = snapshot.Get<string?>("screenshots.dir") ?? Path.Combine(snapshot.DataDir(), "Screenshots");
+        ScreenshotsDir = appSettings.GetSnapshot().GetScreenshotsDir();
     }
 }

@@ -5,4 +5,4 @@ namespace Oblatix.ManicTime.Shared.Timelines;
 /// </summary>
 public record TimelineEnvironment(int? OwnerId, TimelineEnvironmentInfo Environment);
 
-public record TimelineEnvironmentInfo(string EnvironmentId, string? DeviceName = null);
+public record TimelineEnvironmentInfo(string EnvironmentId);

@@ -12,7 +12,7 @@ public class TranslationCache
         ["WorkStatus.OnTime"] = "On time"
     });
 
-    public Task<Translations> GetTranslationAsync(string language = "en", CancellationToken cancellationToken = default)
+    public Task<Translations> GetTranslationAsync(CancellationToken cancellationToken = default)
     {
         return Task.FromResult(English);
     }

@@ -12,6 +12,14 @@ public static class ScreenshotsSettingsExtensions
         return new ScreenshotsSettings(snapshot.Get<bool>("screenshots.enabled"), snapshot.Get<string?>("screenshots.dir"), null, snapshot.Get<int?>("screenshots.keepDays"), false);
     }
 
+    /// <summary>
+    /// Where screenshots are stored: "screenshots.dir", else &lt;dataDir&gt;/Screenshots.
+    /// </summary>
+    public static string GetScreenshotsDir(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.GetScreenshotsSettings().Dir ?? Path.Combine(snapshot.DataDir(), "Screenshots");
+    }
+
     public static void SetScreenshotsSettings(this IGlobalAppSettingsUpdater updater, ScreenshotsSettings settings)
     {
         updater.Set("screenshots.enabled", settings.Enabled);

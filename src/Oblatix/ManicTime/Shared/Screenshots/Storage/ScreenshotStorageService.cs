@@ -19,9 +19,7 @@ public class ScreenshotStorageService
 
     public string GetStorageDir(int userId, string storageId)
     {
-        var snapshot = _appSettings.GetSnapshot();
-        var root = snapshot.GetScreenshotsSettings().Dir ?? Path.Combine(snapshot.DataDir(), "Screenshots");
-        return Path.Combine(root, userId.ToString(System.Globalization.CultureInfo.InvariantCulture), storageId);
+        return Path.Combine(_appSettings.GetSnapshot().GetScreenshotsDir(), userId.ToString(System.Globalization.CultureInfo.InvariantCulture), storageId);
     }
 
     public CaptureFile CreateCaptureFile(int userId, string storageId, DateTimeOffset captureTime, int width, int height, long fileSize, bool applicationChanged, string fileSuffix)
