@@ -38,7 +38,7 @@ public class Startup
             mvc.AddApplicationPart(assembly);
         }
 
-        services.Configure<RopcgOptions>(a => a.TokenPath = snapshot.Get<string>("tokenPath"));
+        services.Configure<RopcgOptions>(a => a.TokenPath = snapshot.Get<string?>("tokenPath") ?? "/api/token");
         services
             .AddAuthentication(ServerAuthenticationSchemes.OAuth)
             .AddScheme<RopcgAuthenticationOptions, RopcgAuthenticationHandler>(ServerAuthenticationSchemes.OAuth, null);

@@ -56,7 +56,6 @@ public sealed class ServerProcess : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         settings["url"] ??= $"http://127.0.0.1:{port}";
-        settings["tokenPath"] ??= "/api/token";
         return WriteSettings(settings);
     }
 

@@ -13,6 +13,7 @@ public class StartTests
         Assert.True(File.Exists(Path.Combine(server.Dir, "Data", "ManicTimeServer.db")));
         var response = await server.Client.GetAsync("/");
         Assert.Equal(404, (int)response.StatusCode);
+        Assert.Contains("invalid_grant", await (await server.PostTokenAsync("chief", "s3cret")).Content.ReadAsStringAsync());
 
         Assert.Equal(0, server.Stop());
         Assert.Matches(@"ManicTime Server [\d.]+ stopped\.", server.Output);
