@@ -76,7 +76,6 @@ internal class FileXmlRepository : IXmlRepository
         catch (Exception ex)
         {
             _logger.LogError(ex, "Reading data protection key from {FilePath} failed! Please delete the file manually.", filePath);
-            File.Delete(filePath);
             return null;
         }
     }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Personal.Dashboard;
+using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work;
 using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.PersonalReports;
 using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -50,5 +51,10 @@ public class ReportTests
 
         var custom = (await ReportAsync(ann.UserId))!.Comparison.CurrentComparisonRange;
         Assert.Equal((7200L, 0, 0, 0, "Overtime"), (custom.Overtime.Seconds, custom.StartEndViolations.LateStartDays, custom.StartEndViolations.EarlyEndDays, custom.WorkTimeViolationDays, custom.WorkStatus.Status));
+
+        var carl = await services.AddUserAsync("Carl", "pw", "t3");
+        await services.Get<ITimelineService>().SaveTimelineAsync(new Timeline { TimelineKey = "carl-cu", SchemaName = "ManicTime/ComputerUsage", OwnerId = carl.UserId, Activities = [At("2026-03-02", 22, 26)] }, default);
+        var night = await services.Get<DayWorkSummaryReader>().GetSingleOrNullAsync(new(new(2026, 3, 2), new(2026, 3, 3)) { Filter = a => a.OwnerId == carl.UserId }, default);
+        Assert.Equal([(new TimeOnly(22, 0), TimeOnly.MaxValue, TimeSpan.FromHours(2)), (new TimeOnly(0, 0), new TimeOnly(2, 0), TimeSpan.FromHours(2))], night!.Days.Select(a => (a.FirstActivity, a.LastActivity, a.ActiveTime)));
     }
 }

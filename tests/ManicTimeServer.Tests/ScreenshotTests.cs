@@ -3,6 +3,7 @@ using System.Security;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Personal.DayView.UiRequests;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -11,6 +12,7 @@ using Oblatix.ManicTime.Shared.Screenshots.Settings;
 using Oblatix.ManicTime.Shared.Screenshots.Storage;
 using Oblatix.ManicTime.Shared.Screenshots.Storage.Entities;
 using Oblatix.ManicTime.Shared.Screenshots.Storage.Helpers;
+using Oblatix.ManicTime.Shared.Security;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.UiHandlers.Shared.Pages.DayView.UiRequests;
 using Oblatix.ManicTime.Shared.Users;
@@ -101,6 +103,18 @@ public class ScreenshotTests
             var second = T1.AddHours(1).ToUnixTimeMilliseconds();
             await service.DeleteScreenshotsInRange([new Interval<long>(second, second)], ["tl"], default);
             Assert.Equal([Name(2)], Directory.GetFiles(dir).Select(Path.GetFileName));
+
+            var reader = await services.AddUserAsync("Bob", "pw", "t2");
+            await services.Get<ServerRoleDatabase>().SaveAsync(new ServerRole("readers", "Readers", [reader.UserId], [Operation.Read]), default);
+            using (var readerScope = services.SignIn(reader, out var readerUserScope))
+            using (readerUserScope)
+            {
+                var readerService = readerScope.Resolve<ScreenshotsService>();
+                await Assert.ThrowsAsync<SecurityException>(() => readerService.DeleteScreenshotsInRange([new Interval<long>(second, T1.AddHours(2).ToUnixTimeMilliseconds())], ["tl"], default));
+                await Assert.ThrowsAsync<SecurityException>(() => readerService.DeleteScreenshot(new DeleteThumbnailViewModel { EnvironmentId = "env1", Image = Name(2) }, default));
+            }
+
+            Assert.Single(Directory.GetFiles(dir));
 
             using (var updater = await services.Get<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
             {

@@ -21,6 +21,8 @@ public class SetupTests
 
             Assert.Equal("""{"server":{"url":"https://mt.example.com","password":"p"}}""", await admin.GetStringAsync("/ui-api/setup"));
             Assert.Equal(HttpStatusCode.Forbidden, (await bob.GetAsync("/ui-api/setup")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await bob.GetAsync("/ui-api/setup/checkUser?clientUsername=bob")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await bob.PostAsync("/ui-api/setup", null)).StatusCode);
             foreach (var (name, status) in new[] { ("bob", "0"), ("LOU", "2"), ("nobody", "1"), ("", "1") })
             {
                 Assert.Equal(status, await admin.GetStringAsync("/ui-api/setup/checkUser?clientUsername=" + name));
@@ -39,10 +41,10 @@ public class SetupTests
         File.WriteAllText(Path.Combine(dir, "settings.json"), settings.ToString());
         using (var server = ServerProcess.StartIn(dir))
         {
-            using var bob = await server.SignInAsync("bob", "bobpw");
-            Assert.Equal("1", await bob.GetStringAsync("/ui-api/setup/checkUser?clientUsername=bob"));
-            Assert.Equal("1", await bob.GetStringAsync("/ui-api/setup/checkUser?clientUsername=DOMAIN%5Cbob&clientPassword=x&updateClientPassword=true"));
-            var json = JObject.Parse(await (await bob.PostAsync("/ui-api/setup", null)).Content.ReadAsStringAsync());
+            using var admin = await server.SignInAsync("admin", "pw1");
+            Assert.Equal("1", await admin.GetStringAsync("/ui-api/setup/checkUser?clientUsername=bob"));
+            Assert.Equal("1", await admin.GetStringAsync("/ui-api/setup/checkUser?clientUsername=DOMAIN%5Cbob&clientPassword=x&updateClientPassword=true"));
+            var json = JObject.Parse(await (await admin.PostAsync("/ui-api/setup", null)).Content.ReadAsStringAsync());
             Assert.Equal(server.Url, (string?)json["server"]!["url"]);
         }
     }

@@ -44,7 +44,7 @@ public class SignInTests
         foreach (var authorization in new[] { null, "Bearer wrong" })
         {
             var request = new HttpRequestMessage(HttpMethod.Get, "/ui-api/screenshotsSettings");
-            request.Headers.Accept.ParseAdd("application/json");
+            request.Headers.Accept.ParseAdd(authorization == null ? "application/json, text/json" : "application/json");
             if (authorization != null)
             {
                 request.Headers.TryAddWithoutValidation("Authorization", authorization);
@@ -140,7 +140,7 @@ public class SignInTests
     }
 
     [Fact]
-    public void DataProtection_KeysEncryptedOnDiskReadBackAndBadFilesDeleted()
+    public void DataProtection_KeysEncryptedOnDiskReadBackAndBadFilesKept()
     {
         var services = ProgramContainer.Create(new JObject(), out var dir);
         var container = (IContainer)services.LifetimeScope;
@@ -160,7 +160,7 @@ public class SignInTests
         File.WriteAllText(badFile, "not encrypted");
         var repository = services.Get<FileXmlRepository>();
         Assert.Single(repository.GetAllElements());
-        Assert.False(File.Exists(badFile));
+        Assert.True(File.Exists(badFile));
         Assert.Contains("Reading data protection key from " + badFile + " failed", File.ReadAllText(Path.Combine(dir, "Logs", "ManicTimeServer.log")));
         Assert.Throws<InvalidOperationException>(() => repository.StoreElement(new XElement("key"), "../evil"));
     }

@@ -66,7 +66,7 @@ public class WebHostController
 
                 ExecuteAndLogError(() =>
                 {
-                    CancellationTokenSource cts = new();
+                    using CancellationTokenSource cts = new();
                     cts.CancelAfter(TimeSpan.FromMinutes(3));
                     _startupServiceController?.StopAllServicesAsync(TimeSpan.FromMinutes(1), cts.Token).Wait(cts.Token);
                 });

@@ -33,7 +33,7 @@ public class WindowsActiveDirectoryApi : IActiveDirectoryApi
     public ActiveDirectoryGroup? GetGroup(string domainName, string groupSid, bool includeUsers)
     {
         using var _ = Profiler.Task($"{nameof(WindowsActiveDirectoryApi)}.{nameof(GetGroup)} ({includeUsers})");
-        using var context = new PrincipalContext(ContextType.Domain);
+        using var context = new PrincipalContext(ContextType.Domain, domainName);
         using var group = GroupPrincipal.FindByIdentity(context, IdentityType.Sid, groupSid);
         if (group == null)
             return null;

@@ -3,6 +3,7 @@ using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.Windows;
 using System;
 using System.DirectoryServices.AccountManagement;
+using System.Reactive.Disposables;
 using System.Runtime.Versioning;
 using System.Security.Principal;
 using System.Threading;
@@ -56,7 +57,7 @@ public class WindowsUserFinder : IWindowsUserFinder
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception exception) when (exception is not OperationCanceledException)
             {
                 ApplicationLog.WriteError(exception);
             }
@@ -91,8 +92,11 @@ public class WindowsUserFinder : IWindowsUserFinder
     public Dictionary<string, string> GetUsersWithDuplicateSamAccountName(string? domain = null)
     {
         using var context = new PrincipalContext(ContextType.Domain, domain);
-        using var searcher = new PrincipalSearcher(new UserPrincipal(context));
-        return searcher.FindAll().OfType<UserPrincipal>()
+        using var filter = new UserPrincipal(context);
+        using var searcher = new PrincipalSearcher(filter);
+        var users = searcher.FindAll().OfType<UserPrincipal>().ToArray();
+        using var usersDisposable = new CompositeDisposable(users);
+        return users
             .Where(a => a.SamAccountName != null && a.UserPrincipalName != null)
             .GroupBy(a => a.SamAccountName, StringComparer.OrdinalIgnoreCase)
             .Where(a => a.Count() > 1)
@@ -106,7 +110,7 @@ public class WindowsUserFinder : IWindowsUserFinder
         {
             using (var principalContext = new PrincipalContext(contextType))
             {
-                var userPrincipal = UserPrincipal.FindByIdentity(principalContext, identity);
+                using var userPrincipal = UserPrincipal.FindByIdentity(principalContext, identity);
                 if (userPrincipal != null)
                 {
                     return new UserDetails(

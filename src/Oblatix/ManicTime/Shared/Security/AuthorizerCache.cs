@@ -12,12 +12,13 @@ public class AuthorizerCache
     private readonly SemaphoreSlim _lock = new(1, 1);
     private ServerRole[] _roles = [];
     private DateTimeOffset? _refreshed;
+    private int _saves;
 
     public AuthorizerCache(ServerRoleDatabase roleDatabase, TimeProvider timeProvider)
     {
         _roleDatabase = roleDatabase;
         _timeProvider = timeProvider;
-        _roleDatabase.Saved += () => _refreshed = null;
+        _roleDatabase.Saved += () => { Interlocked.Increment(ref _saves); _refreshed = null; };
     }
 
     public async Task RefreshIfStaleAsync(TimeSpan maxAge, CancellationToken cancellationToken)
@@ -28,8 +29,9 @@ public class AuthorizerCache
             var now = _timeProvider.GetUtcNow();
             if (_refreshed == null || now - _refreshed > maxAge)
             {
+                var saves = Volatile.Read(ref _saves);
                 _roles = await _roleDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
-                _refreshed = now;
+                _refreshed = saves == Volatile.Read(ref _saves) ? now : null;
             }
         }
         finally

@@ -34,8 +34,15 @@ public class StartupServiceController
         cts.CancelAfter(timeout);
         for (var i = _started.Count - 1; i >= 0; i--)
         {
-            await _started[i].StopAsync(cts.Token).ConfigureAwait(false);
-            _logger.LogInformation("Startup service {Service} stopped", _started[i].GetType().Name);
+            try
+            {
+                await _started[i].StopAsync(cts.Token).ConfigureAwait(false);
+                _logger.LogInformation("Startup service {Service} stopped", _started[i].GetType().Name);
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, "Startup service {Service} failed to stop", _started[i].GetType().Name);
+            }
         }
 
         _started.Clear();

@@ -52,7 +52,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
 
                     var mediaTypes = headerValue.Split(',').Select(a => a.Trim());
 
-                    var mediaType = formatter.SupportedMediaTypes.SingleOrDefault(a =>
+                    var mediaType = formatter.SupportedMediaTypes.FirstOrDefault(a =>
                     {
                         return mediaTypes.Any(c => c.Equals(a, StringComparison.OrdinalIgnoreCase));
                     });

@@ -21,14 +21,14 @@ public class DayWorkSummaryReader
         var timelines = await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false);
         var groups = timelines
             .Where(a => a.SchemaName == ChangeLogSchemas.ComputerUsage.Type.Name)
-            .SelectMany(a => a.Activities.Where(c => c.IsActive && c.EndTime > c.StartTime).Select(c => (a.OwnerId, Activity: c)))
+            .SelectMany(a => a.Activities.Where(c => c.IsActive && c.EndTime > c.StartTime).SelectMany(SplitAtMidnight).Select(c => (a.OwnerId, Activity: c)))
             .GroupBy(a => (a.OwnerId, Day: DateOnly.FromDateTime(a.Activity.StartTime.DateTime)))
             .Where(a => a.Key.Day >= query.Start && a.Key.Day <= query.End)
             .Select(a => new DayWorkSummary(
                 a.Key.OwnerId,
                 a.Key.Day,
                 TimeOnly.FromDateTime(a.Min(c => c.Activity.StartTime).DateTime),
-                TimeOnly.FromDateTime(a.Max(c => c.Activity.EndTime).DateTime),
+                a.Max(c => c.Activity.EndTime.Date > c.Activity.StartTime.Date ? TimeOnly.MaxValue : TimeOnly.FromDateTime(c.Activity.EndTime.DateTime)),
                 TimeSpan.FromTicks(a.Sum(c => (c.Activity.EndTime - c.Activity.StartTime).Ticks))))
             .Where(query.Filter ?? (_ => true))
             .GroupBy(a => a.OwnerId)
@@ -36,5 +36,19 @@ public class DayWorkSummaryReader
             .ToArray();
 
         return groups.SingleOrDefault();
+    }
+
+    /// <summary>
+    /// The parts of an activity within each day it spans; a part that runs to midnight ends at the next day's start.
+    /// </summary>
+    private static IEnumerable<TimelineActivity> SplitAtMidnight(TimelineActivity activity)
+    {
+        var start = activity.StartTime;
+        while (start < activity.EndTime)
+        {
+            var midnight = new DateTimeOffset(start.Date.AddDays(1), start.Offset);
+            yield return activity with { StartTime = start, EndTime = midnight < activity.EndTime ? midnight : activity.EndTime };
+            start = midnight;
+        }
     }
 }

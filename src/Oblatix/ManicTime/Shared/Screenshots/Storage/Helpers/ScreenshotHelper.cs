@@ -39,9 +39,10 @@ public class ScreenshotHelper
         }
 
         var updatedAfter = updatedAfterTimestamp == null ? DateTime.MinValue : new DateTime(long.Parse(updatedAfterTimestamp, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+        var updateTimestamp = DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture);
         var captures = await _captureFileService.GetScreenshotsInRangeAsync(document.UserId, document.StorageId, fromTime?.UtcDateTime ?? DateTime.MinValue, toTime?.UtcDateTime ?? DateTime.MaxValue, CaptureFileOrder.TimestampAsc, cancellationToken).ConfigureAwait(false);
         var updates = captures!.Where(a => File.GetLastWriteTimeUtc(a.FilePath) > updatedAfter).Select(a => CreateDiff(document, a)).ToArray();
-        return new ScreenshotHelperResult(null, document, new ScreenshotListUpdates(updates, DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture)));
+        return new ScreenshotHelperResult(null, document, new ScreenshotListUpdates(updates, updateTimestamp));
     }
 
     public async Task<ScreenshotHelperResult> GenerateThumbnailsAsync(string environmentId, DateTimeOffset captureTime, CancellationToken cancellationToken)

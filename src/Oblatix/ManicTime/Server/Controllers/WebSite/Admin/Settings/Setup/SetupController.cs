@@ -61,6 +61,8 @@ public class SetupController : Controller
         bool updateClientPassword,
         CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.AdminAccess);
+
         if (string.IsNullOrEmpty(clientUsername))
         {
             return ClientValidStatus.Invalid;
@@ -111,6 +113,8 @@ public class SetupController : Controller
     [Route("")]
     public object Post(CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.AdminAccess);
+
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
         var deploymentSettings = _globalAppSettings.GetSnapshot().GetDeploymentContent();

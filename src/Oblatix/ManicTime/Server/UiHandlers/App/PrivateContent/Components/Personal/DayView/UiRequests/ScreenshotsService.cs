@@ -56,6 +56,8 @@ public class ScreenshotsService
             throw new InvalidOperationException("Environment owner not found.");
 
         var userId = environment.OwnerId.Value;
+        if (userId != _userAccessor.User.UserId)
+            throw new SecurityException("Only the owner can delete screenshots.");
 
         var screenshotInfo = await _screenshotsDatabase.GetAsync(userId.ToString(), environment.Environment.EnvironmentId, cancellationToken).ConfigureAwait(false);
         if (screenshotInfo == null)
@@ -83,10 +85,12 @@ public class ScreenshotsService
             var timeline = await _timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
             if (timeline == null)
                 throw new NotFoundException($"Timeline {timelineKey} not found");
+            if (timeline.OwnerId != _userAccessor.User.UserId)
+                throw new SecurityException($"Only the owner can delete screenshots of timeline {timelineKey}.");
 
             var timelineHelper = await _timelineHandlerHelper.GetTimelineAsync(
                 timeline,
-                timeline.OwnerId != _userAccessor.User.UserId ? TimelineAccessType.PublicRead : TimelineAccessType.Owner,
+                TimelineAccessType.Owner,
                 IncludeTimelineSourceType.WithPublicChangeLog,
                 cancellationToken).ConfigureAwait(false);
 
