@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Threading;
-using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore.Models;
 
 internal class StreamDecryptor
 {
@@ -107,95 +103,5 @@ internal class StreamDecryptor
 			}
 			destination.Write(buffer, 0, read);
 		}
-	}
-}
-internal interface IStringResolver
-{
-	ReportOptions Resolve(string name, string value);
-}
-internal enum EncodingFormat
-{
-	Hex,
-	Base32
-}
-namespace Oblatix.ManicTime.Plugins.TagCombinationsStore
-{
-	public interface ITagCombinationStore
-	{
-		Task SaveAsync(StoredTagCombinations tagCombinationList, CancellationToken cancellationToken = default(CancellationToken));
-
-		Task<StoredTagCombinations> GetAsync(CancellationToken cancellationToken = default(CancellationToken));
-
-		Task DeleteAsync(CancellationToken cancellationToken = default(CancellationToken));
-
-		Task<string> GetETagAsync(CancellationToken cancellationToken = default(CancellationToken));
-	}
-}
-namespace Oblatix.ManicTime.Server
-{
-	public interface IStringCipher
-	{
-		string Encrypt(string value);
-
-		string Decrypt(string value);
-
-		string? DOrNull(string? value);
-	}
-}
-namespace Oblatix.ManicTime.Server.ActiveDirectory
-{
-	public interface IActiveDirectoryApi
-	{
-		IEnumerable<ActiveDirectoryDomain> GetDomains();
-
-		IEnumerable<ActiveDirectoryGroup> GetGroups(string domainName);
-
-		ActiveDirectoryGroup GetGroup(string domainName, string groupSid, bool includeUsers);
-	}
-}
-namespace Oblatix.ManicTime.Server.ClientSettings
-{
-	public interface IClientSettingsCache
-	{
-		ClientSettingsCacheContent Get(int userId);
-	}
-}
-namespace Oblatix.ManicTime.Server.ClientSettings.Dto
-{
-	public enum ClientSettingsScreenCaptureMode
-	{
-		AllScreens,
-		ActiveScreen,
-		ActiveWindow
-	}
-	public enum ClientSettingsScreenshotsImageFormat
-	{
-		Png,
-		Jpg,
-		Webp
-	}
-	public enum TagConflictStrategy
-	{
-		Ask,
-		DoubleTag,
-		FillBlanks,
-		Overwrite
-	}
-}
-namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.ClientSettings
-{
-	public enum BackupFeature
-	{
-		CoreDatabase,
-		ReportsDatabase,
-		Screenshots
-	}
-	public enum LegacyTheme
-	{
-		Blue,
-		Green,
-		Windows,
-		Dark,
-		HighContrast
 	}
 }

@@ -1,0 +1,5 @@
+internal enum EncodingFormat
+{
+	Hex,
+	Base32
+}

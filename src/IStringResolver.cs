@@ -1,0 +1,4 @@
+internal interface IStringResolver
+{
+	ReportOptions Resolve(string name, string value);
+}

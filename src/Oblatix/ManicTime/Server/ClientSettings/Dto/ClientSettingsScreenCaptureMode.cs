@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Server.ClientSettings.Dto
+{
+	public enum ClientSettingsScreenCaptureMode
+	{
+		AllScreens,
+		ActiveScreen,
+		ActiveWindow
+	}
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Server.ClientSettings
+{
+	public interface IClientSettingsCache
+	{
+		ClientSettingsCacheContent Get(int userId);
+	}
+}

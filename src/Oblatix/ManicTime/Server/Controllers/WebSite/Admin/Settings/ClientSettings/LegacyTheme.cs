@@ -1,0 +1,11 @@
+namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.ClientSettings
+{
+	public enum LegacyTheme
+	{
+		Blue,
+		Green,
+		Windows,
+		Dark,
+		HighContrast
+	}
+}

@@ -1,0 +1,11 @@
+namespace Oblatix.ManicTime.Server
+{
+	public interface IStringCipher
+	{
+		string Encrypt(string value);
+
+		string Decrypt(string value);
+
+		string? DOrNull(string? value);
+	}
+}
