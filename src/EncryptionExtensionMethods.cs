@@ -12,8 +12,8 @@ internal static class CryptoSetup
 
     internal static void LoadIv()
     {
-        byte[] initializationVector24bytes = ".<=#P>^?".Select(a => (byte)a).ToArray();
-        TripleDesCipher.SetIv(initializationVector24bytes);
+        byte[] initializationVector = ".<=#P>^?".Select(a => (byte)a).ToArray();
+        TripleDesCipher.SetIv(initializationVector);
         XmlCipher.SetIv(Convert.FromBase64String("y5KS/kRgAMUYgZaOCMwslA=="));
     }
 }

@@ -6,6 +6,6 @@ namespace Oblatix.ManicTime.Server
 
 		string Decrypt(string value);
 
-		string? DOrNull(string? value);
+		string? DecryptOrNull(string? value);
 	}
 }

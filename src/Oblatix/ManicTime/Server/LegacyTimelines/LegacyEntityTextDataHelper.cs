@@ -54,9 +54,9 @@ public static class LegacyEntityTextDataHelper
         }
     }
 
-    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, ExpandoObject other)
+    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, ExpandoObject other)
     {
-        return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+        return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
     }
 
     public static string GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject other)
@@ -64,9 +64,9 @@ public static class LegacyEntityTextDataHelper
         return GetTextData(schemaName, entityTypeName, null, null, other);
     }
 
-    private static string GetTextData(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, ExpandoObject other)
+    private static string GetTextData(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, ExpandoObject other)
     {
-        if ((other == null || !other.Any()) && !relactedActivityId.HasValue && activityNotes == null)
+        if ((other == null || !other.Any()) && !relatedActivityId.HasValue && activityNotes == null)
         {
             return null;
         }
@@ -78,9 +78,9 @@ public static class LegacyEntityTextDataHelper
 
         IEnumerable<KeyValuePair<string, object>> allValues = other ?? Enumerable.Empty<KeyValuePair<string, object>>();
 
-        if (relactedActivityId.HasValue)
+        if (relatedActivityId.HasValue)
         {
-            allValues = allValues.Append(new KeyValuePair<string, object>("RelatedActivityId", relactedActivityId.Value));
+            allValues = allValues.Append(new KeyValuePair<string, object>("RelatedActivityId", relatedActivityId.Value));
         }
 
         if (activityNotes != null)

@@ -31,12 +31,12 @@ public class AddAdministratorStartupService : IStartupService
         }
 
         var appSettingsSnapshot = _appSettings.GetSnapshot();
-        var adminUsernameFromRegistry = appSettingsSnapshot.Get<string>("admin.username");
-        if (adminUsernameFromRegistry != null)
+        var adminUsernameFromSettings = appSettingsSnapshot.Get<string>("admin.username");
+        if (adminUsernameFromSettings != null)
         {
             _logger.LogInformation("Admin is being added from settings.");
             var password = appSettingsSnapshot.Get<string?>("admin.password");
-            var addResult = await _securityService.AddAdministratorAsync(adminUsernameFromRegistry, password, false, false, cancellationToken).ConfigureAwait(false);
+            var addResult = await _securityService.AddAdministratorAsync(adminUsernameFromSettings, password, false, false, cancellationToken).ConfigureAwait(false);
             return addResult switch
             {
                 SecurityTypes.AddAdministratorResult.UserAdded => StartupServiceStartResult.Ok,

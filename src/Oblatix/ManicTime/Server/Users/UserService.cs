@@ -179,13 +179,13 @@ namespace Oblatix.ManicTime.Server.Users
 
             foreach (var duplicateUser in duplicatesDictionary)
             {
-                var users2 = users
+                var matchingUsers = users
                     .Where(x => x.UserSource is ActiveDirectoryUserSource)
                     .Where(x => ((ActiveDirectoryUserSource)x.UserSource).ActiveDirectoryUsername == duplicateUser.Key).OrderBy(x => x.Id);
 
-                var user = users2.FirstOrDefault(x => x.IsLocked == false);
+                var user = matchingUsers.FirstOrDefault(x => x.IsLocked == false);
                 if (user is null)
-                    user = users2.FirstOrDefault();
+                    user = matchingUsers.FirstOrDefault();
                 if (user is null)
                     continue;
                 user.UserSource.Username = duplicateUser.Value;

@@ -78,8 +78,8 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
 
         private async Task<Tuple<bool, string?>> TryAuthenticateAsync(string username, string password, IUserDatabase userDatabase, PasswordHasher passwordHasher, CancellationToken cancellationToken)
         {
-            var xs = await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("ManicTime", username.ToLower()), cancellationToken);
-            var user = xs.SingleOrDefault();
+            var users = await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("ManicTime", username.ToLower()), cancellationToken);
+            var user = users.SingleOrDefault();
 
             if (user == null)
             {

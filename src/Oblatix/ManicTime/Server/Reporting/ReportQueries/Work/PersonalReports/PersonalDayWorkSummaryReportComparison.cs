@@ -63,7 +63,7 @@ public class PersonalDayWorkSummaryReportReader
         }
 
         // Load user's work time settings
-        var userWorTimeSettings = await _personalReportSettingsReader.GetAsync(userId, cancellationToken).ConfigureAwait(false);
+        var userWorkTimeSettings = await _personalReportSettingsReader.GetAsync(userId, cancellationToken).ConfigureAwait(false);
 
         // Prepare translations for the report
         var translations = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
@@ -74,6 +74,6 @@ public class PersonalDayWorkSummaryReportReader
             previousRange,
             dayWorkSummaries,
             translations,
-            userWorTimeSettings);
+            userWorkTimeSettings);
     }
 }
