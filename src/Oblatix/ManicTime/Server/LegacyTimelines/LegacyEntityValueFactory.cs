@@ -31,8 +31,7 @@ public static class LegacyEntityValueFactory
             .Append(new KeyValuePair<string, object>("icon16", group.Icon16))
             .Append(new KeyValuePair<string, object>("icon32", group.Icon32))
             .Append(new KeyValuePair<string, object>("folderId", group.FolderId == null ? (int?)null : folders[group.FolderId].EntityId))
-            .Append(new KeyValuePair<string, object>("key", group.DisplayKey))
-            .ToArray();
+            .Append(new KeyValuePair<string, object>("key", group.DisplayKey));
 
         return EntityValues.CreateNonNullValues(values.ToArray());
     }

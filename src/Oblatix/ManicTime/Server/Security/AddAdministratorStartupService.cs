@@ -50,7 +50,7 @@ public class AddAdministratorStartupService : IStartupService
             var addResult = await _securityService.AddAdministratorAsync(_startupArguments.Username, _startupArguments.Password, true, true, cancellationToken).ConfigureAwait(false);
             return addResult switch
             {
-                default(SecurityTypes.AddAdministratorResult) => StartupServiceStartResult.Error,
+                SecurityTypes.AddAdministratorResult.Failed => StartupServiceStartResult.Error,
                 _ => StartupServiceStartResult.Ok,
             };
         }

@@ -26,9 +26,7 @@ namespace Oblatix.ManicTime.Server.Users
                     .WithUserTypeAndKey(userSource.UserType, userSource.UserKey);
 
                 var users = await _userDatabase.GetAsync(query, cancellationToken).ConfigureAwait(false);
-                var user = users.SingleOrDefault();
-
-                return user;
+                return users.SingleOrDefault();
             }
         }
 
@@ -53,9 +51,7 @@ namespace Oblatix.ManicTime.Server.Users
 
                 var newVersion = user.ForgetPassword(TripleDesCipher.Encrypt(manicTimeUser.PasswordResetSecret), manicTimeUser.PasswordResetDate.Value);
 
-                var t = await _userDatabase.SaveAsync(newVersion, cancellationToken).ConfigureAwait(false);
-
-                return t;
+                return await _userDatabase.SaveAsync(newVersion, cancellationToken).ConfigureAwait(false);
             }
         }
 

@@ -84,9 +84,7 @@ public partial class UserService : IUserService
 
         var lockedUser = result.Lock(TripleDesCipher.Encrypt(lockUser.LockSecret));
 
-        var savedUser = await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(false);
-
-        return savedUser;
+        return await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)

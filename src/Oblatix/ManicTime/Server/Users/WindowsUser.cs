@@ -46,8 +46,7 @@ public class WindowsUser : IUserSource
         using (var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
         {
             cancellationTokenSource.CancelAfter(timeout);
-            var details = await _getUserDetailsBySidAsync(UserKey, cancellationTokenSource.Token);
-            return details;
+            return await _getUserDetailsBySidAsync(UserKey, cancellationTokenSource.Token);
         }
     }
 }

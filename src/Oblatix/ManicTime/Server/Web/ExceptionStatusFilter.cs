@@ -15,9 +15,9 @@ public class ExceptionStatusFilter : IExceptionFilter
     {
         int? status = context.Exception switch
         {
-            SecurityException => 403,
-            NotFoundException => 404,
-            ValidationException or OperationValidationException => 400,
+            SecurityException => StatusCodes.Status403Forbidden,
+            NotFoundException => StatusCodes.Status404NotFound,
+            ValidationException or OperationValidationException => StatusCodes.Status400BadRequest,
             _ => null
         };
 

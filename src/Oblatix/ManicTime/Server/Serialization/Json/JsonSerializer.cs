@@ -17,16 +17,14 @@ public static class JsonSerializer
     public static object? Deserialize(string value, Type type)
     {
 #pragma warning disable CA1869
-        var result = Newtonsoft.Json.JsonConvert.DeserializeObject(value, type, JsonSettings.Default);
+        return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type, JsonSettings.Default);
 #pragma warning restore CA1869
-        return result;
     }
 
     public static T? Deserialize<T>(string value)
     {
 #pragma warning disable CA1869
-        var result = Newtonsoft.Json.JsonConvert.DeserializeObject<T?>(value, JsonSettings.Default);
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<T?>(value, JsonSettings.Default);
 #pragma warning restore CA1869
-        return result;
     }
 }

@@ -23,7 +23,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
         {
             await _next(context);
 
-            if (context.Response.Headers[HeaderNames.WWWAuthenticate] == "Bearer")
+            if (context.Response.Headers[HeaderNames.WWWAuthenticate] == RopcgContants.TokenTypes.Bearer)
             {
                 var response = context.Response;
 
@@ -34,7 +34,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
                         Links = new V3Link[]
                         {
                             V3Link.Create("manictime/token", uris.Token())
-                        }.ToArray()
+                        }
                     };
 
                     var outputFormatters = options.Value.OutputFormatters.OfType<NewtonsoftJsonOutputFormatter>();

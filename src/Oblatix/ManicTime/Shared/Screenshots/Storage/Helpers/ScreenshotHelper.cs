@@ -57,7 +57,7 @@ public class ScreenshotHelper
         var capture = captures!.FirstOrDefault();
         if (capture == null)
         {
-            return ScreenshotHelperResult.Failed($"Screenshot {captureTime:O} not found.", 404);
+            return ScreenshotHelperResult.Failed($"Screenshot {captureTime:O} not found.", StatusCodes.Status404NotFound);
         }
 
         using (var bitmap = SKBitmap.Decode(capture.FilePath))
@@ -78,16 +78,16 @@ public class ScreenshotHelper
         var environment = await _environmentDatabase.GetAsync(environmentId, cancellationToken).ConfigureAwait(false);
         if (environment?.OwnerId == null)
         {
-            return (null, ScreenshotHelperResult.Failed($"Environment {environmentId} not found.", 404));
+            return (null, ScreenshotHelperResult.Failed($"Environment {environmentId} not found.", StatusCodes.Status404NotFound));
         }
 
         if (environment.OwnerId != _userAccessor.User?.UserId && !_authorizationTokenAccessor.Token.IsAuthorized(Operation.Read))
         {
-            return (null, ScreenshotHelperResult.Failed($"Environment {environmentId} is not readable.", 403));
+            return (null, ScreenshotHelperResult.Failed($"Environment {environmentId} is not readable.", StatusCodes.Status403Forbidden));
         }
 
         var document = await _screenshotsDatabase.GetAsync(environment.OwnerId.Value.ToString(CultureInfo.InvariantCulture), environmentId, cancellationToken).ConfigureAwait(false);
-        return document == null ? (null, ScreenshotHelperResult.Failed("Screenshot document not found.", 404)) : (document, null);
+        return document == null ? (null, ScreenshotHelperResult.Failed("Screenshot document not found.", StatusCodes.Status404NotFound)) : (document, null);
     }
 
     private static ScreenshotListUpdateDiff CreateDiff(ScreenshotsDocument document, CaptureFile capture)

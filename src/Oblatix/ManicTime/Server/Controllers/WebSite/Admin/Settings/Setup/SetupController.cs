@@ -122,16 +122,15 @@ public class SetupController : Controller
         {
             deploymentSettings = new DeploymentFileDto();
         }
-        var settings = deploymentSettings;
 
-        ClientSettingsServerDto serverSettings = settings.Server ??= new ClientSettingsServerDto();
+        ClientSettingsServerDto serverSettings = deploymentSettings.Server ??= new ClientSettingsServerDto();
         if (serverSettings.Url == null)
         {
             serverSettings.Url = $"{Request.Scheme}://{Request.Host}";
         }
 
-        settings._override = "forbid";
-        return Json(settings, new JsonSerializerSettings
+        deploymentSettings._override = "forbid";
+        return Json(deploymentSettings, new JsonSerializerSettings
         {
             Formatting = Formatting.Indented,
             NullValueHandling = NullValueHandling.Ignore,

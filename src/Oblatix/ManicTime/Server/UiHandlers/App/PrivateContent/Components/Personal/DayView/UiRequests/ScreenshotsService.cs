@@ -173,9 +173,9 @@ public class ScreenshotsService
     {
         return statusCode switch
         {
-            400 => new ValidationException(error),
-            403 => new SecurityException(error),
-            404 => new NotFoundException(error),
+            StatusCodes.Status400BadRequest => new ValidationException(error),
+            StatusCodes.Status403Forbidden => new SecurityException(error),
+            StatusCodes.Status404NotFound => new NotFoundException(error),
             _ => new InvalidOperationException(error),
         };
     }
